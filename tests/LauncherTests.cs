@@ -1,0 +1,65 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Windows.Forms;
+using Launcher1;
+using Launcher1.Properties;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class LauncherTests : IDisposable
+{
+	const string OnlineFout = "De nieuwste versie kon niet bepaald worden.";
+	static readonly string Stub = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "spotlite", "SpotLite.exe");
+	Process server;
+
+	public void Dispose() {
+		if (server != null) server.Kill();
+		Settings.Default.Reset();
+	}
+
+	static int VrijePoort() {
+		TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+		listener.Start();
+		int poort = ((IPEndPoint)listener.LocalEndpoint).Port;
+		listener.Stop();
+		return poort;
+	}
+
+	//start de stand-in van de updateserver met deze versies en laat WebClient hem via de proxy bereiken
+	void StartServer(params string[] versies) {
+		int poort = VrijePoort();
+		server = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UpdateServer.exe"), poort + " " + string.Join(" ", versies)) { UseShellExecute = false, RedirectStandardOutput = true });
+		server.StandardOutput.ReadLine();
+		WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + poort);
+	}
+
+	static Form1 OpenVenster() {
+		Form1 venster = new Form1();
+		venster.Show();
+		return venster;
+	}
+
+	static T Zoek<T>(Form venster, string naam) where T : Control {
+		return (T)venster.Controls.Find(naam, true).Single();
+	}
+
+	[Fact]
+	public void VensterZonderServerToontOnlineFout() {
+		WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + VrijePoort());
+		using (Form1 venster = OpenVenster()) {
+			foreach (string naam in new[] { "SpotnetGroupBox", "BSLGroupBox", "startSpotnetButton", "bezoekElmetixButton", "helpButton" })
+				Assert.True(Zoek<Control>(venster, naam).Visible, naam);
+			Assert.Equal(OnlineFout, Zoek<Label>(venster, "spotnetLabel").Text);
+			Assert.Equal(OnlineFout, Zoek<Label>(venster, "BSLLabel").Text);
+			Assert.True(Zoek<Button>(venster, "meerInformatieSpotnetButton").Visible);
+			Assert.True(Zoek<Button>(venster, "meerInformatieBSLButton").Visible);
+			Assert.False(Zoek<Button>(venster, "localiseerSpotnetButton").Visible);
+		}
+	}
+}
