@@ -62,4 +62,38 @@ public class LauncherTests : IDisposable
 			Assert.False(Zoek<Button>(venster, "localiseerSpotnetButton").Visible);
 		}
 	}
+
+	//de vier scenario's van SpotLite met een bereikbare server; locatie: de stand-in (Changelog 1.4), een lege map, of een map met alleen SpotLite.exe
+	[Theory]
+	[InlineData("stub", "1.5", "Er is een nieuwe versie van SpotLite beschikbaar!", "updateSpotnetButton")]
+	[InlineData("stub", "1.4", "Je gebruikt de nieuwste versie van SpotLite.", "")]
+	[InlineData("leeg", "1.4", "SpotLite kon niet op je computer gevonden worden.", "localiseerSpotnetButton downloadSpotnetButton")]
+	[InlineData("zonderChangelog", "1.4", "De lokale versie kon niet bepaald worden.", "localErrorButton")]
+	public void SpotLiteVersieBepaaltScenario(string locatie, string webVersie, string label, string knoppen) {
+		string map = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+		Directory.CreateDirectory(map);
+		if (locatie == "zonderChangelog") File.WriteAllText(Path.Combine(map, "SpotLite.exe"), "");
+		Settings.Default.spotLiteLocatie = locatie == "stub" ? Stub : Path.Combine(map, "SpotLite.exe");
+		StartServer("SpotLite=" + webVersie, "BSLite=1.0");
+		using (Form1 venster = OpenVenster()) {
+			Assert.Equal(label, Zoek<Label>(venster, "spotnetLabel").Text);
+			foreach (string knop in new[] { "meerInformatieSpotnetButton", "localiseerSpotnetButton", "downloadSpotnetButton", "updateSpotnetButton", "localErrorButton" })
+				Assert.True(Zoek<Button>(venster, knop).Visible == knoppen.Split(' ').Contains(knop), knop);
+		}
+		Directory.Delete(map, true);
+	}
+
+	//eigen versie "1.0" tegen de lijst; een lege versie in de lijst is een online fout
+	[Theory]
+	[InlineData("1.0", "Je gebruikt de nieuwste versie van SpotLite Launcher.", "")]
+	[InlineData("1.1", "Er is een nieuwe versie van SpotLite Launcher beschikbaar!", "updateBSLButton")]
+	[InlineData("", OnlineFout, "meerInformatieBSLButton")]
+	public void EigenVersieBepaaltScenario(string webVersie, string label, string knop) {
+		StartServer("SpotLite=1.4", "BSLite=" + webVersie);
+		using (Form1 venster = OpenVenster()) {
+			Assert.Equal(label, Zoek<Label>(venster, "BSLLabel").Text);
+			Assert.Equal(knop == "updateBSLButton", Zoek<Button>(venster, "updateBSLButton").Visible);
+			Assert.Equal(knop == "meerInformatieBSLButton", Zoek<Button>(venster, "meerInformatieBSLButton").Visible);
+		}
+	}
 }
