@@ -96,4 +96,31 @@ public class LauncherTests : IDisposable
 			Assert.Equal(knop == "meerInformatieBSLButton", Zoek<Button>(venster, "meerInformatieBSLButton").Visible);
 		}
 	}
+
+	//zoals localiseerSpotnetButton_Click: opslaan, dan leest een herstart (Reload) de locatie terug
+	[Fact]
+	public void GelokaliseerdeSpotLiteWordtOnthouden() {
+		Settings.Default.spotLiteLocatie = Stub;
+		Settings.Default.Save();
+		Settings.Default.Reload();
+		StartServer("SpotLite=1.5", "BSLite=1.0");
+		using (Form1 venster = OpenVenster()) {
+			Assert.True(Zoek<Button>(venster, "startSpotnetButton").Enabled);
+			Assert.Equal("Er is een nieuwe versie van SpotLite beschikbaar!", Zoek<Label>(venster, "spotnetLabel").Text);
+		}
+	}
+
+	[Fact]
+	public void StartKnopStartSpotLite() {
+		string log = Path.Combine(Path.GetDirectoryName(Stub), "started.log");
+		int gestart = File.Exists(log) ? File.ReadAllLines(log).Length : 0;
+		Settings.Default.spotLiteLocatie = Stub;
+		StartServer("SpotLite=1.4", "BSLite=1.0");
+		using (Form1 venster = OpenVenster()) {
+			Zoek<Button>(venster, "startSpotnetButton").PerformClick();
+			for (int i = 0; i < 100 && (!File.Exists(log) || File.ReadAllLines(log).Length == gestart); i++)
+				Thread.Sleep(100);
+			Assert.Equal(gestart + 1, File.ReadAllLines(log).Length);
+		}
+	}
 }
