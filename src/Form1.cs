@@ -45,6 +45,7 @@ namespace Launcher1
 				SPNscenario = "onlineerror";
 				BSLscenario = "onlineerror";
 			}
+			client.Dispose();
 			
 			if (versies.Length > 0) {
 				//Mocht je een bestand willen decyrpten... hier is de key en het bijbehorende IV
@@ -52,6 +53,7 @@ namespace Launcher1
 				String iv = "REPLACE_WITH_32_CHARACTER_IV____";
 				
 				//Decrypt de versies
+				try {
 				versies = DecryptRJ256(key, iv, versies);
 				
 				//verwerk de XML-string
@@ -63,6 +65,11 @@ namespace Launcher1
 				
 				node = xmlVersies.SelectSingleNode("/data/program[name='BSLite']/version");
 				BSLversieWeb = node.InnerText;
+				}
+				catch (Exception) {
+					//geen base64, niet te ontsleutelen, geen XML of een programma ontbreekt: geen versie
+					SPNversieWeb = "";
+				}
 
 				//als de versies 0 lang zijn... error
 				if (SPNversieWeb.Length == 0 || BSLversieWeb.Length == 0) {
@@ -125,6 +132,7 @@ namespace Launcher1
         		//lees eerste lijn => versienummer
         		StreamReader tekstbestand = File.OpenText(changelogPad);
         		string lokaleversie = tekstbestand.ReadLine();
+        		tekstbestand.Close();
         		return lokaleversie;
         	}
         	catch {
@@ -305,15 +313,18 @@ namespace Launcher1
 			//Converteer de input (base64) naar een bytestring
 			byte[] DE = Convert.FromBase64String(sEncrypted);
 			//Initialiseer een array van bytes die de output gaat bevatten
-			byte[] DE_byte = new byte[DE.Length+1];
+			byte[] DE_byte = new byte[DE.Length];
 			//Initialiseer een memory stream die gevuld wordt met de input
 			MemoryStream msDecrypt = new MemoryStream(DE);
 			//Aanmaken crypto-stream met de input en de transformatiespecificaties
 			CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read);
 			//Uitlezen bytestring in de array byte_DE (decrypted bytes)
 			csDecrypt.Read(DE_byte, 0, DE_byte.Length);
-			//converteren  bytestring naar ascii
-			return System.Text.Encoding.ASCII.GetString(DE_byte);
+			csDecrypt.Close();
+			decryptor.Dispose();
+			myRijndael.Clear();
+			//converteren  bytestring naar ascii, zonder de opgevulde nullen
+			return System.Text.Encoding.ASCII.GetString(DE_byte).TrimEnd('\0');
 		}
 	}
 }

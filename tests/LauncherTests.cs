@@ -83,17 +83,29 @@ public class LauncherTests : IDisposable
 		Directory.Delete(map, true);
 	}
 
-	//eigen versie "1.0" tegen de lijst; een lege versie in de lijst is een online fout
+	//eigen versie "1.0" tegen de lijst; een lege of ontbrekende versie in de lijst is een online fout
 	[Theory]
-	[InlineData("1.0", "Je gebruikt de nieuwste versie van SpotLite Launcher.", "")]
-	[InlineData("1.1", "Er is een nieuwe versie van SpotLite Launcher beschikbaar!", "updateBSLButton")]
+	[InlineData("BSLite=1.0", "Je gebruikt de nieuwste versie van SpotLite Launcher.", "")]
+	[InlineData("BSLite=1.1", "Er is een nieuwe versie van SpotLite Launcher beschikbaar!", "updateBSLButton")]
+	[InlineData("BSLite=", OnlineFout, "meerInformatieBSLButton")]
 	[InlineData("", OnlineFout, "meerInformatieBSLButton")]
 	public void EigenVersieBepaaltScenario(string webVersie, string label, string knop) {
-		StartServer("SpotLite=1.4", "BSLite=" + webVersie);
+		StartServer("SpotLite=1.4", webVersie);
 		using (Form1 venster = OpenVenster()) {
 			Assert.Equal(label, Zoek<Label>(venster, "BSLLabel").Text);
 			Assert.Equal(knop == "updateBSLButton", Zoek<Button>(venster, "updateBSLButton").Visible);
 			Assert.Equal(knop == "meerInformatieBSLButton", Zoek<Button>(venster, "meerInformatieBSLButton").Visible);
+		}
+	}
+
+	//de ontsleutelde lijst eindigt op </data>, zonder de opgevulde nullen (na een regeleinde weigert LoadXml die)
+	[Fact]
+	public void OntsleuteldeLijstZonderNullen() {
+		StartServer("SpotLite=1.4", "BSLite=1.0");
+		using (Form1 venster = new Form1())
+		using (WebClient client = new WebClient()) {
+			string lijst = client.DownloadString("http://spotnet.downloadsite.example/data2");
+			Assert.EndsWith("</data>", venster.DecryptRJ256("REPLACE_WITH_32_CHARACTER_KEY___", "REPLACE_WITH_32_CHARACTER_IV____", lijst), StringComparison.Ordinal);
 		}
 	}
 

@@ -38,7 +38,7 @@ namespace UpdateServer
 			}
 		}
 
-		//<data> met een <program> per NAME=VERSION; niets na </data>, anders weigert LoadXml de nullen erachter
+		//<data> met een <program> per NAME=VERSION
 		static string VersionList(string[] args) {
 			StringBuilder list = new StringBuilder("<data>");
 			for (int i = 1; i < args.Length; i++) {
