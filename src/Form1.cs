@@ -290,9 +290,6 @@ namespace Launcher1
 		 
 		public string DecryptRJ256(string prm_key, string prm_iv, string prm_text_to_decrypt)
 		{
-			//defining the return value
-			string sEncrypted = prm_text_to_decrypt;
-			
 			//defining decryptor specifics
 			RijndaelManaged myRijndael = new RijndaelManaged();
 			myRijndael.Padding = PaddingMode.Zeros; //Groter dan 2^n - kolommen opvullen
@@ -311,14 +308,14 @@ namespace Launcher1
 			//initialiseer decryptor: creatdecryptor
 			ICryptoTransform decryptor = myRijndael.CreateDecryptor(key, IV);
 			//Converteer de input (base64) naar een bytestring
-			byte[] DE = Convert.FromBase64String(sEncrypted);
+			byte[] DE = Convert.FromBase64String(prm_text_to_decrypt);
 			//Initialiseer een array van bytes die de output gaat bevatten
 			byte[] DE_byte = new byte[DE.Length];
 			//Initialiseer een memory stream die gevuld wordt met de input
 			MemoryStream msDecrypt = new MemoryStream(DE);
 			//Aanmaken crypto-stream met de input en de transformatiespecificaties
 			CryptoStream csDecrypt = new CryptoStream(msDecrypt, decryptor, CryptoStreamMode.Read);
-			//Uitlezen bytestring in de array byte_DE (decrypted bytes)
+			//Uitlezen bytestring in de array DE_byte (decrypted bytes)
 			csDecrypt.Read(DE_byte, 0, DE_byte.Length);
 			csDecrypt.Close();
 			decryptor.Dispose();
